@@ -66,7 +66,7 @@ public static class Example
 		Console.WriteLine ("  " + cars.textPageTitle.text + ": " + cars.textCarTitle.text + " | paint: " + cars.textPaintTitle.text
 			+ (cars.ownedCarStatusBar.activeSelf ? " | energy " + cars.textCarEnergy.text + " | repair " + cars.textCarRepair.text : ""));
 		Console.WriteLine ("  stats:" + string.Concat (new[] { cars.gripContainer, cars.suspsContainer, cars.accelContainer, cars.brakeContainer, cars.speedContainer }
-			.Select (c => " " + c.gameObject.name + " " + Enumerable.Range (0, 9).Count (i => c.GetChild (i).GetChild (0).GetComponent<Image> ().sprite == cars.tick_on))));
+			.Select (c => " " + c.gameObject.name + " " + Ticks (cars, c))));
 		Console.WriteLine ("  shows: " + Shown (cars.statusImageSelected, cars.statusImageOwned, cars.statusImageLock, cars.statusImageCoin,
 			cars.statusImageCash, cars.statusImageIAP, cars.backgroundGarage, cars.backgroundShowroom, cars.spotLights, cars.UI3DRays_1.gameObject, cars.UICamera3D));
 		Console.WriteLine ("  buttons: " + Shown (cars.buttonSelectPrevious, cars.buttonSelectNext, cars.buttonSelected, cars.buttonUse,
@@ -75,10 +75,22 @@ public static class Example
 		Console.WriteLine ("  paints:" + string.Concat (cars.paintThumbnailsContainer.Cast<Transform> ().Select (t => Thumbnail (t))));
 		foreach (Transform model in cars.carPivot)
 		{
-			Renderer look = model.GetComponent<Renderer> ();
-			Console.WriteLine ("  model: " + (look.material == cars.carUILocked ? "locked" : look.material.mainTexture.name)
+			Console.WriteLine ("  model: " + Look (cars, model)
 				+ (model.Find ("CarShadow(Clone)") != null ? " with shadow" : "") + " | turn " + ((cars.carPivot.localEulerAngles.y % 360 + 360) % 360).ToString ("0"));
 		}
+	}
+
+	// The ticks on of a stat container.
+	public static int Ticks(GUIScreenCars cars, Transform stat)
+	{
+		return Enumerable.Range (0, 9).Count (i => stat.GetChild (i).GetChild (0).GetComponent<Image> ().sprite == cars.tick_on);
+	}
+
+	// The car model's paint texture, or "locked".
+	public static string Look(GUIScreenCars cars, Transform model)
+	{
+		Material material = model.GetComponent<Renderer> ().material;
+		return material == cars.carUILocked ? "locked" : material.mainTexture.name;
 	}
 
 	static string Thumbnail(Transform thumbnail)

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Xunit;
 
@@ -40,9 +39,8 @@ public class ShowroomTests
 
 	static bool Shows(Component page) { return page.transform.GetChild (0).gameObject.activeSelf; }
 	static string[] Paints(string carId) { return ((ArrayList)GameManager.Instance.GetUserCarByID (carId) ["paints"]).Cast<string> ().ToArray (); }
-	static int Ticks(GUIScreenCars cars, Transform stat) { return Enumerable.Range (0, 9).Count (i => stat.GetChild (i).GetChild (0).GetComponent<Image> ().sprite == cars.tick_on); }
 	Transform[] Thumbnails() { return cars.paintThumbnailsContainer.Cast<Transform> ().ToArray (); }
-	string ModelLook() { Material look = cars.carPivot.GetChild (0).GetComponent<Renderer> ().material; return look == cars.carUILocked ? "locked" : look.mainTexture.name; }
+	string ModelLook() { return Example.Look (cars, cars.carPivot.GetChild (0)); }
 
 	[Fact]
 	public void OpeningFadesTheMenuOutAndShowsTheSelectedCar()
@@ -86,7 +84,7 @@ public class ShowroomTests
 		}
 		ObscuredPrefs.SetString ("user_cars", JSON.JsonEncode (new Hashtable { { "roadster", roadster } }));
 		Click ("Next");
-		Assert.Equal (new[] { 5, 5, 6, 6, 5 }, new[] { cars.gripContainer, cars.suspsContainer, cars.accelContainer, cars.brakeContainer, cars.speedContainer }.Select (s => Ticks (cars, s)));
+		Assert.Equal (new[] { 5, 5, 6, 6, 5 }, new[] { cars.gripContainer, cars.suspsContainer, cars.accelContainer, cars.brakeContainer, cars.speedContainer }.Select (s => Example.Ticks (cars, s)));
 		Assert.True (cars.statusImageCash.activeSelf && cars.backgroundShowroom.activeSelf && !cars.ownedCarStatusBar.activeSelf);
 		Click ("Previous");
 		// Worn parts: half, whole, none, none, and one past its resistance that counts as whole.
