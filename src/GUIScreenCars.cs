@@ -271,7 +271,7 @@ public class GUIScreenCars : MonoBehaviour
 			}
 		}
 
-		string selectedCarId = (string)GameManager.Instance.availableCars[currentSelectionIndex].GetComponent<Car> ().ID;
+		string selectedCarId = GameManager.Instance.availableCars[currentSelectionIndex].GetComponent<Car> ().ID;
 
 		ShowCar (selectedCarId, null);
 	}
@@ -373,11 +373,11 @@ public class GUIScreenCars : MonoBehaviour
 		}
 
 		// Apply the car stats.
-		ApplyCarStat (gripContainer, (int)selectedCar.steer);
-		ApplyCarStat (suspsContainer, (int)selectedCar.suspensions);
-		ApplyCarStat (accelContainer, (int)selectedCar.acceleration);
-		ApplyCarStat (brakeContainer, (int)selectedCar.brake);
-		ApplyCarStat (speedContainer, (int)selectedCar.speed);
+		ApplyCarStat (gripContainer, selectedCar.steer);
+		ApplyCarStat (suspsContainer, selectedCar.suspensions);
+		ApplyCarStat (accelContainer, selectedCar.acceleration);
+		ApplyCarStat (brakeContainer, selectedCar.brake);
+		ApplyCarStat (speedContainer, selectedCar.speed);
 
 		// Disable all statuses and car buttons and modifiers.
 		buttonBuy.SetActive(false);
@@ -409,7 +409,7 @@ public class GUIScreenCars : MonoBehaviour
 		if (isCarOwned) 
 		{
 			textPaintTitle.text = selectedPaint.paintName;
-			textCarTitle.text = (string)selectedCar.title;
+			textCarTitle.text = selectedCar.title;
 			
 			ownedCarStatusBar.SetActive (true);
 			GeneratePaintThumbnails (selectedCar.availablePaints);	// Generate paint thumbnails.
@@ -473,7 +473,7 @@ public class GUIScreenCars : MonoBehaviour
 
 			carBorder.color = new Color (0.44f, 0.54f, 0.62f, 1);
 			 
-			if (GameManager.Instance.GetPlayerLevel () < (int)selectedCar.unlockLevel) 
+			if (GameManager.Instance.GetPlayerLevel () < selectedCar.unlockLevel) 
 			{
 				// Car is not owned and User is not able to buy it yet.
 				LoadCarModel (carId, selectedPaint.ID, true);
@@ -489,7 +489,7 @@ public class GUIScreenCars : MonoBehaviour
 				GeneratePaintThumbnails (selectedCar.availablePaints);
 				LoadCarModel (carId, selectedPaint.ID, false);
 				textPaintTitle.text = selectedPaint.paintName;
-				textCarTitle.text = (string)(selectedCar.title);
+				textCarTitle.text = selectedCar.title;
 				buttonPrice.SetActive (true);
 				
 				switch (selectedCar.buyMode) 
@@ -507,8 +507,8 @@ public class GUIScreenCars : MonoBehaviour
 						break;
 				}
 
-				GameManager.Instance.Log ("Selected car price" + (string)selectedCar.price);
-				PreparePurchaseButton(GUIScreenCars.PurchaseType.Car, selectedCar.buyMode, (string)selectedCar.price);
+				GameManager.Instance.Log ("Selected car price" + selectedCar.price);
+				PreparePurchaseButton(GUIScreenCars.PurchaseType.Car, selectedCar.buyMode, selectedCar.price);
 			}
 		}
 	}
@@ -570,9 +570,8 @@ public class GUIScreenCars : MonoBehaviour
 			if (paint.hidden && !isPaintOwned)
 				continue;
 
-			GameObject paintThumb;
 			// Instantiates a prefab of a statuswall container.
-			paintThumb = Instantiate (paintThumbnail, paintThumbnailsContainer) as GameObject;
+			GameObject paintThumb = Instantiate (paintThumbnail, paintThumbnailsContainer);
 			paintThumb.transform.localScale = Vector3.one;
 			// Get references of every element inside the prefab.
 			paintThumb.transform.Find ("PaintColor_1").GetComponent<Image> ().color = new Color (
@@ -598,7 +597,7 @@ public class GUIScreenCars : MonoBehaviour
 				paintThumb.transform.Find("ButtonArea").GetComponent<Button>().onClick.AddListener(() => 
 					{
 						AkSoundEngine.PostEvent ("click_play", GameManager.Instance.gameObject);
-						ShowCar((string)selectedCar.ID, paint.ID);
+						ShowCar(selectedCar.ID, paint.ID);
 					});
 			}
 		}
@@ -614,7 +613,7 @@ public class GUIScreenCars : MonoBehaviour
 			if (carComponent.ID == carId) 
 			{
 				// Generate 3D
-				GameObject carModel = Instantiate (car, carPivot) as GameObject;
+				GameObject carModel = Instantiate (car, carPivot);
 				carModel.layer = 18;
 				carModel.transform.localPosition = Vector3.zero;
 				carModel.transform.localScale = Vector3.one;
@@ -626,7 +625,7 @@ public class GUIScreenCars : MonoBehaviour
 				}
 
 				// Generate car shadow model
-				GameObject shadowModel = Instantiate (carShadow, carModel.transform) as GameObject;
+				GameObject shadowModel = Instantiate (carShadow, carModel.transform);
 				shadowModel.layer = 18;
 				shadowModel.transform.localPosition = new Vector3 (0.0f, 0.0f, 0.01f);
 				shadowModel.transform.localEulerAngles = new Vector3 (90.0f, 0.0f, -90.0f);
@@ -674,12 +673,12 @@ public class GUIScreenCars : MonoBehaviour
 		{
 			case GUIScreenCars.PurchaseType.Car:
 				purchaseCarIcon.SetActive (true);
-				buttonBuyComponent.onClick.AddListener (() => { Purchase ((string)selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Car); });
+				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Car); });
 				break;
 			
 			case GUIScreenCars.PurchaseType.Paint:
 				purchasePaintIcon.SetActive (true);
-				buttonBuyComponent.onClick.AddListener (() => { Purchase ((string)selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Paint); });
+				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Paint); });
 				break;
 		}
 
@@ -716,7 +715,7 @@ public class GUIScreenCars : MonoBehaviour
 		if (type == GUIScreenCars.PurchaseType.Car) 
 		{
 			buyMode = selectedCar.buyMode;
-			price = (string)selectedCar.price;
+			price = selectedCar.price;
 		} 
 		else if (type == GUIScreenCars.PurchaseType.Paint)
 		{
@@ -765,7 +764,7 @@ public class GUIScreenCars : MonoBehaviour
 			SelectCar ();	// With this, user's data is updated and showcase is updated.
 
 			// Log this event in Google Analytics.
-			GoogleAnalyticsV4.instance.LogEvent ("Purchase", "Car: "+ (string)selectedCar.title + " (" + selectedCar.ID + ")", GameManager.Instance.GetPlayerLevel().ToString(), 0);
+			GoogleAnalyticsV4.instance.LogEvent ("Purchase", "Car: "+ selectedCar.title + " (" + selectedCar.ID + ")", GameManager.Instance.GetPlayerLevel().ToString(), 0);
 		} 
 		else if (type == GUIScreenCars.PurchaseType.Paint) 
 		{
@@ -775,7 +774,7 @@ public class GUIScreenCars : MonoBehaviour
 			SelectCar (); 	// With this, user's data is updated and showcase is updated.
 
 			// Log this event in Google Analytics.
-			GoogleAnalyticsV4.instance.LogEvent ("Purchase", "Paint: "+ (string)selectedPaint.paintName + " (" + selectedPaint.ID + ")", GameManager.Instance.GetPlayerLevel().ToString(), 0);
+			GoogleAnalyticsV4.instance.LogEvent ("Purchase", "Paint: "+ selectedPaint.paintName + " (" + selectedPaint.ID + ")", GameManager.Instance.GetPlayerLevel().ToString(), 0);
 		}
 
 		// Remove all previous replace methods.
@@ -832,10 +831,10 @@ public class GUIScreenCars : MonoBehaviour
 	{
 		AkSoundEngine.PostEvent ("click_play", GameManager.Instance.gameObject);
 		
-		ObscuredPrefs.SetString ("user_selectedCar", (string)selectedCar.ID);
+		ObscuredPrefs.SetString ("user_selectedCar", selectedCar.ID);
 		ObscuredPrefs.SetString ("user_selectedPaint", selectedPaint.ID);
 
-		ShowCar ((string)selectedCar.ID, selectedPaint.ID);
+		ShowCar (selectedCar.ID, selectedPaint.ID);
 	}
 
 	public void SelectCoins()
