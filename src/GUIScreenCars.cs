@@ -447,7 +447,7 @@ public class GUIScreenCars : MonoBehaviour
 				else 
 				{
 					buttonPrice.SetActive(true);
-					PreparePurchaseButton (GUIScreenCars.PurchaseType.Paint, selectedPaint.buyMode, selectedPaint.price);
+					PreparePurchaseButton (PurchaseType.Paint, selectedPaint.buyMode, selectedPaint.price);
 				}
 			} 
 			else
@@ -463,7 +463,7 @@ public class GUIScreenCars : MonoBehaviour
 				else 
 				{
 					buttonPrice.SetActive(true);
-					PreparePurchaseButton (GUIScreenCars.PurchaseType.Paint, selectedPaint.buyMode, selectedPaint.price);
+					PreparePurchaseButton (PurchaseType.Paint, selectedPaint.buyMode, selectedPaint.price);
 				}
 			}
 		} 
@@ -508,7 +508,7 @@ public class GUIScreenCars : MonoBehaviour
 				}
 
 				GameManager.Instance.Log ("Selected car price" + selectedCar.price);
-				PreparePurchaseButton(GUIScreenCars.PurchaseType.Car, selectedCar.buyMode, selectedCar.price);
+				PreparePurchaseButton(PurchaseType.Car, selectedCar.buyMode, selectedCar.price);
 			}
 		}
 	}
@@ -665,20 +665,20 @@ public class GUIScreenCars : MonoBehaviour
 	}
 
 	// Show correct purchase method. Coins, iAP or Cash.
-	private void PreparePurchaseButton(GUIScreenCars.PurchaseType type, Car.BuyMode buyMode, string amount)
+	private void PreparePurchaseButton(PurchaseType type, Car.BuyMode buyMode, string amount)
 	{
 		buttonBuyComponent.onClick.RemoveAllListeners ();
 		
 		switch (type) 
 		{
-			case GUIScreenCars.PurchaseType.Car:
+			case PurchaseType.Car:
 				purchaseCarIcon.SetActive (true);
-				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Car); });
+				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, PurchaseType.Car); });
 				break;
 			
-			case GUIScreenCars.PurchaseType.Paint:
+			case PurchaseType.Paint:
 				purchasePaintIcon.SetActive (true);
-				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, GUIScreenCars.PurchaseType.Paint); });
+				buttonBuyComponent.onClick.AddListener (() => { Purchase (selectedCar.ID, selectedPaint.ID, PurchaseType.Paint); });
 				break;
 		}
 
@@ -703,7 +703,7 @@ public class GUIScreenCars : MonoBehaviour
 		}
 	}
 	
-	public void Purchase(string carId, string paintId, GUIScreenCars.PurchaseType type)
+	public void Purchase(string carId, string paintId, PurchaseType type)
 	{
 		CancelInvoke("RevertToPriceButton");
 		Invoke("RevertToPriceButton", 0.5f);
@@ -712,12 +712,12 @@ public class GUIScreenCars : MonoBehaviour
 		Car.BuyMode buyMode = Car.BuyMode.Coins;
 		string price = "0";
 		
-		if (type == GUIScreenCars.PurchaseType.Car) 
+		if (type == PurchaseType.Car) 
 		{
 			buyMode = selectedCar.buyMode;
 			price = selectedCar.price;
 		} 
-		else if (type == GUIScreenCars.PurchaseType.Paint)
+		else if (type == PurchaseType.Paint)
 		{
 			buyMode = selectedPaint.buyMode;
 			price = selectedPaint.price;
@@ -756,7 +756,7 @@ public class GUIScreenCars : MonoBehaviour
 		}
 		
 		// Purchase successful, add to User data.
-		if (type == GUIScreenCars.PurchaseType.Car) 
+		if (type == PurchaseType.Car) 
 		{
 			AddCar (carId, paintId);
 
@@ -766,7 +766,7 @@ public class GUIScreenCars : MonoBehaviour
 			// Log this event in Google Analytics.
 			GoogleAnalyticsV4.instance.LogEvent ("Purchase", "Car: "+ selectedCar.title + " (" + selectedCar.ID + ")", GameManager.Instance.GetPlayerLevel().ToString(), 0);
 		} 
-		else if (type == GUIScreenCars.PurchaseType.Paint) 
+		else if (type == PurchaseType.Paint) 
 		{
 			AddPaint (carId, paintId);
 
