@@ -739,7 +739,7 @@ public class GUIScreenCars : MonoBehaviour
 			case Car.BuyMode.Cash:
 				if (ObscuredPrefs.GetInt ("user_cash") < Int32.Parse (price)) 
 				{
-					// Not enough money - Take user to earn coins page.
+					// Not enough money - Take user to the cash page.
 					SelectCash();
 					return;	// Propagate nothing.
 				}
